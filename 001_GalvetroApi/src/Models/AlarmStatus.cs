@@ -1,0 +1,8 @@
+namespace Galvetro.Api.Models;
+
+public enum AlarmStatus
+{
+    Open,
+    Checked,
+    Overdue
+}

@@ -1,0 +1,8 @@
+namespace Galvetro.Api.Models;
+
+public enum SeverityLevel
+{
+    Low,
+    Medium,
+    High
+}

@@ -1,0 +1,7 @@
+namespace Galvetro.Api.Models;
+
+public enum UserRole
+{
+    Operator,
+    Admin
+}
