@@ -14,7 +14,7 @@ public class BackupController : ControllerBase
 
     private static string DbPath => Path.Combine(
         Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData),
-        "AlarmLog", "alarm-log.db");
+        "Galvetro", "alarm-log.db");
 
     [HttpGet("export")]
     public IActionResult Export()

@@ -8,10 +8,12 @@ namespace Galvetro.Api.Controllers;
 public class UpdateController : ControllerBase
 {
     private readonly IHttpClientFactory _httpClientFactory;
+    private readonly IConfiguration _configuration;
 
-    public UpdateController(IHttpClientFactory httpClientFactory)
+    public UpdateController(IHttpClientFactory httpClientFactory, IConfiguration configuration)
     {
         _httpClientFactory = httpClientFactory;
+        _configuration = configuration;
     }
 
     [HttpPost("install")]
@@ -19,8 +21,9 @@ public class UpdateController : ControllerBase
     {
         var client = _httpClientFactory.CreateClient();
 
-        // Fetch version.json to get download URL
-        var versionInfo = await client.GetFromJsonAsync<VersionManifest>("https://updates.example/version.json");
+        // Fetch version.json to get download URL; the UpdateManifestUrl setting can point elsewhere
+        var manifestUrl = _configuration["UpdateManifestUrl"] ?? "https://updates.example/version.json";
+        var versionInfo = await client.GetFromJsonAsync<VersionManifest>(manifestUrl);
         if (versionInfo == null || string.IsNullOrEmpty(versionInfo.DownloadUrl))
             return BadRequest("Could not fetch update manifest.");
 

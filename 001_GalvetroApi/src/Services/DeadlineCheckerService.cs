@@ -89,9 +89,9 @@ public class DeadlineCheckerService : BackgroundService
         // Notify clients
         await _hubContext.Clients.All.SendAsync("AlarmStatusUpdate", new
         {
-            overdue = overdueCount,
-            dueSoon = dueSoonCount,
-            okay = okayCount
+            OverdueCount = overdueCount,
+            DueSoonCount = dueSoonCount,
+            OkCount = okayCount
         }, ct);
     }
 }
