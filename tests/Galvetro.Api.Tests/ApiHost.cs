@@ -10,6 +10,9 @@ using Microsoft.Extensions.DependencyInjection;
 
 namespace Galvetro.Api.Tests;
 
+/// <summary>The shape of AlarmStatusUpdate that the desktop's TrayManager reads.</summary>
+public record AlarmStatusUpdate(int OverdueCount, int DueSoonCount, int OkCount);
+
 /// <summary>
 /// The app as Program.Main builds it, with its data folder in a fresh temporary folder.
 /// </summary>
@@ -48,6 +51,20 @@ public sealed class ApiHost : IAsyncDisposable
         var hub = new HubConnectionBuilder().WithUrl(BaseUrl + "/hubs/alarm").Build();
         await hub.StartAsync();
         return hub;
+    }
+
+    /// <summary>
+    /// The first AlarmStatusUpdate with data; the empty one from the checker's run at start may
+    /// still be in flight when a test connects.
+    /// </summary>
+    public static Task<AlarmStatusUpdate> NextStatusUpdate(HubConnection hub)
+    {
+        var update = new TaskCompletionSource<AlarmStatusUpdate>();
+        hub.On<AlarmStatusUpdate>("AlarmStatusUpdate", s =>
+        {
+            if (s != new AlarmStatusUpdate(0, 0, 0)) update.TrySetResult(s);
+        });
+        return update.Task.WaitAsync(TimeSpan.FromSeconds(10));
     }
 
     public async ValueTask DisposeAsync()

@@ -9,16 +9,12 @@ namespace Galvetro.Api.Tests;
 
 public class DeadlineCheckerTests
 {
-    // The shape the desktop's TrayManager reads.
-    private record AlarmStatusUpdate(int OverdueCount, int DueSoonCount, int OkCount);
-
     [Fact]
     public async Task DueEntry_BecomesOverdue_AndCountsReachTheHub()
     {
         await using var host = await ApiHost.StartAsync();
         await using var hub = await ApiHost.ConnectHubAsync();
-        var update = new TaskCompletionSource<AlarmStatusUpdate>();
-        hub.On<AlarmStatusUpdate>("AlarmStatusUpdate", s => update.TrySetResult(s));
+        var update = ApiHost.NextStatusUpdate(hub);
 
         // IntervalDays 0 makes the first entry due today, which is already past.
         await host.Client.PostAsJsonAsync("api/alarm-types", new { name = "Due now", intervalDays = 0 });
@@ -26,10 +22,10 @@ public class DeadlineCheckerTests
         await host.Client.PostAsJsonAsync("api/alarm-types", new { name = "Later", intervalDays = 30 });
 
         // A checker built from the app's services checks at once on start; the host's own one
-        // already ran before the data was there.
+        // runs only at start and then every five minutes.
         var checker = ActivatorUtilities.CreateInstance<DeadlineCheckerService>(host.App.Services);
         await checker.StartAsync(CancellationToken.None);
-        var status = await update.Task.WaitAsync(TimeSpan.FromSeconds(10));
+        var status = await update;
         await checker.StopAsync(CancellationToken.None);
 
         Assert.Equal(new AlarmStatusUpdate(1, 1, 1), status);
