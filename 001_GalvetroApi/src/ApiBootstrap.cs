@@ -60,7 +60,7 @@ public static class ApiBootstrap
             {
                 // Any port on localhost is accepted; credentials require a specific origin, so a
                 // wildcard cannot be used here.
-                policy.SetIsOriginAllowed(origin => new Uri(origin).Host == "localhost")
+                policy.SetIsOriginAllowed(origin => Uri.TryCreate(origin, UriKind.Absolute, out var uri) && uri.Host == "localhost")
                       .AllowAnyHeader()
                       .AllowAnyMethod()
                       .AllowCredentials(); // Required for SignalR

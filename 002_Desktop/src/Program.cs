@@ -13,7 +13,9 @@ internal class Program
         apiService.StartAsync().GetAwaiter().GetResult();
 
         using var tray = new TrayManager();
-        Application.ApplicationExit += async (_, _) => { await apiService.StopAsync(); };
+        // Waits for the API to stop before Main ends; Task.Run keeps its continuations off the UI
+        // thread, which is blocked here.
+        Application.ApplicationExit += (_, _) => Task.Run(apiService.StopAsync).GetAwaiter().GetResult();
         Application.Run();
     }
 }

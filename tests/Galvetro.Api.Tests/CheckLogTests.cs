@@ -42,6 +42,10 @@ public class CheckLogTests
             Assert.Equal(DateTime.Today.AddDays(10), next.DueDate);
         }
 
+        // A repeated submit, as after a double click, schedules no second entry.
+        var again = await client.PostAsJsonAsync("api/check-logs", new { alarmEntryId = entryId, checkedBy = "Ann" });
+        Assert.Equal(HttpStatusCode.Conflict, again.StatusCode);
+
         // A given NextDueDate wins over the interval, and only its date counts.
         var nextDue = DateTime.Today.AddDays(3).AddHours(15);
         await client.PostAsJsonAsync("api/check-logs", new { alarmEntryId = newEntryId, checkedBy = "Bob", nextDueDate = nextDue });

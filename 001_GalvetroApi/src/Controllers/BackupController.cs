@@ -22,6 +22,8 @@ public class BackupController : ControllerBase
         if (!System.IO.File.Exists(DbPath))
             return NotFound("Database file not found");
 
+        // Recent writes sit in the WAL file until checkpointed, so they are moved into the copied file.
+        _db.Database.ExecuteSqlRaw("PRAGMA wal_checkpoint(TRUNCATE);");
         // Copy to avoid locking issues
         using var fs = new FileStream(DbPath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
         using var ms = new MemoryStream();
@@ -35,6 +37,8 @@ public class BackupController : ControllerBase
         if (file == null || file.Length == 0)
             return BadRequest("No file provided");
 
+        // Recent writes are checkpointed out of the WAL file first, so the backup holds them.
+        await _db.Database.ExecuteSqlRawAsync("PRAGMA wal_checkpoint(TRUNCATE);");
         // Backup current file
         var backupPath = DbPath + ".backup";
         if (System.IO.File.Exists(DbPath))

@@ -61,6 +61,8 @@ public class CheckLogController : ControllerBase
             .FirstOrDefaultAsync(e => e.Id == request.AlarmEntryId);
 
         if (entry == null) return NotFound("Alarm entry not found");
+        // A checked entry already has its successor, so a repeated submit must not schedule another.
+        if (entry.Status == AlarmStatus.Checked) return Conflict("Alarm entry already checked");
 
         var checkLog = new CheckLog
         {
