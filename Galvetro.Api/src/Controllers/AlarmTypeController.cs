@@ -19,8 +19,7 @@ public class AlarmTypeController : ControllerBase
     [HttpGet]
     public async Task<ActionResult<List<AlarmType>>> GetAll()
     {
-        var types = await _db.AlarmTypes.ToListAsync();
-        return types;
+        return await _db.AlarmTypes.ToListAsync();
     }
 
     [HttpGet("{id}")]

@@ -19,8 +19,7 @@ public class AppUserController : ControllerBase
     [HttpGet]
     public async Task<ActionResult<List<AppUser>>> GetAll()
     {
-        var users = await _db.AppUsers.ToListAsync();
-        return users;
+        return await _db.AppUsers.ToListAsync();
     }
 
     [HttpPost]

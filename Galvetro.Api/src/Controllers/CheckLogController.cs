@@ -49,8 +49,7 @@ public class CheckLogController : ControllerBase
         if (!string.IsNullOrEmpty(operatorName))
             query = query.Where(c => c.CheckedBy == operatorName);
 
-        var logs = await query.OrderByDescending(c => c.CheckedAt).ToListAsync();
-        return logs;
+        return await query.OrderByDescending(c => c.CheckedAt).ToListAsync();
     }
 
     [HttpPost]
